@@ -18,7 +18,7 @@ namespace Dravotec
          private string m_name;
 		private System.ComponentModel.Container components = null;  
 
-		public Demo(string name, int uverts, int vverts, VShader shader, VSlider[] sliders)
+		public Demo(string name, int uverts, int vverts, VShader shader, params VSlider[] sliders)
 		{
             
 			m_name    = name;

@@ -77,6 +77,53 @@ namespace Dravotec
 			ViewerInit(15, 15);
 		}
 
+		/// <summary>
+		/// Creates the device, builds a grid of uverts x vverts (u, v) vertices, each running evenly
+		/// from -0.5 to 0.5, and sets the camera; the shader code is set after this.
+		/// </summary>
+		public void ViewerInit(int uverts, int vverts)
+		{
+			m_uverts = uverts;
+			m_vverts = vverts;
+			StartUp();
+			OnRender += new Render(ShaderRender);
+			d3dDevice.Disposing += new EventHandler(InvalidateDeviceObjects);
+
+			m_NumVertices = uverts * vverts;
+			Vector2[] verts = new Vector2[m_NumVertices];
+			for (int j = 0; j < vverts; j++)
+				for (int i = 0; i < uverts; i++)
+					verts[j * uverts + i] = new Vector2(i / (uverts - 1f) - 0.5f, j / (vverts - 1f) - 0.5f);
+			m_pVB = new VertexBuffer(typeof(Vector2), m_NumVertices, d3dDevice, Usage.WriteOnly, VertexFormats.None, Pool.Managed);
+			m_pVB.SetData(verts, 0, LockFlags.None);
+
+			// Two triangles a cell, (a, b, c) and (b, d, c), which the eye on the +z side sees
+			// clockwise, so Direct3D's default counter-clockwise culling keeps them.
+			m_NumIndices = 6 * (uverts - 1) * (vverts - 1);
+			short[] indices = new short[m_NumIndices];
+			int n = 0;
+			for (int j = 0; j < vverts - 1; j++)
+				for (int i = 0; i < uverts - 1; i++)
+				{
+					short a = (short)(j * uverts + i), b = (short)(a + 1), c = (short)(a + uverts), d = (short)(c + 1);
+					indices[n++] = a; indices[n++] = b; indices[n++] = c;
+					indices[n++] = b; indices[n++] = d; indices[n++] = c;
+				}
+			m_pIB = new IndexBuffer(typeof(short), m_NumIndices, d3dDevice, Usage.WriteOnly, Pool.Managed);
+			m_pIB.SetData(indices, 0, LockFlags.None);
+
+			m_Decl = new VertexDeclaration(d3dDevice, new VertexElement[] {
+				new VertexElement(0, 0, DeclarationType.Float2, DeclarationMethod.Default, DeclarationUsage.TextureCoordinate, 0),
+				VertexElement.VertexDeclarationEnd });
+
+			// The eye sits on the +z side, where the shaders' light comes from; the far plane holds
+			// the largest surface.
+			m_Eye = new Vector3(0, 0, 6);
+			m_Look = Matrix.LookAtLH(m_Eye, new Vector3(0, 0, 0), new Vector3(0, 1, 0));
+			m_Proj = Matrix.PerspectiveFovLH((float)Math.PI / 4, (float)Width / Height, 0.1f, 100f);
+			m_qRot = Quaternion.Identity;
+		}
+
         private void InvalidateDeviceObjects(object sender, EventArgs e)
         {
             if( m_Shader != null )
