@@ -47,6 +47,34 @@ namespace Dravotec.Tests
         }
 
         [Fact]
+        public void AfterMinimisingTheNextPaintResetsTheDeviceOnce()
+        {
+            using (Form form = Plane.MakeDemo())
+            {
+                VShaderViewer viewer = Window.Viewer(form);
+                int inits = 0;
+                viewer.OnInitD3DState += (sender, e) => inits++;
+                // Minimised before it is first shown: with no window manager, Mono reads a shown
+                // window's state back from the X server as Normal, and minimising alone resizes
+                // nothing.
+                form.WindowState = FormWindowState.Minimized;
+                viewer.Size = new Size(viewer.Width - 1, viewer.Height);
+                form.WindowState = FormWindowState.Normal;
+                form.Show();
+                Application.DoEvents();
+                for (int i = 0; i < 3; i++)
+                    Window.Paint(viewer);
+                Assert.Equal(1, inits);
+
+                viewer.OnRender += viewer.defRender;
+                int clearColor = viewer.clearColor;
+                Window.Paint(viewer);
+                Window.Paint(viewer);
+                Assert.Equal(clearColor + 14, viewer.clearColor);
+            }
+        }
+
+        [Fact]
         public void SliderTakesTypedAndScrolledValuesInsideItsRange()
         {
             using (Form form = Window.Open(typeof(Eggcrate)))

@@ -110,17 +110,19 @@ namespace SimpDXCtrl
                     catch (DeviceLostException){return;}
                     catch (DeviceNotResetException)
                     {
-                        // Here the flag is cleared but the init callback is not run, unlike the
-                        // path below.
+                        // As on the path below, the init callback sets up render state again and
+                        // the flag is cleared.
                         d3dDevice.Reset(d3dpp);
+                        OnInitD3DState(this, EventArgs.Empty);
                         bReset = false;
                         return;
                     }
 
-                    // Reached when the device reports no loss; it is reset anyway and render state
-                    // is set up again, and bReset stays true.
+                    // Reached when the device reports no loss; it is reset anyway, once, and render
+                    // state is set up again.
                     d3dDevice.Reset(d3dpp);
                     OnInitD3DState(this, EventArgs.Empty);
+                    bReset = false;
                 }
 
                 try 
