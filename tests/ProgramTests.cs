@@ -34,12 +34,11 @@ namespace Dravotec.Tests
             string shader = ((VShader)Activator.CreateInstance(program)).ShaderCode;
             string[][] spec = sliderSpec.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
                 .Select(s => s.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)).ToArray();
-            using (Form form = (Form)program.GetMethod("MakeDemo").Invoke(null, null))
+            using (Form form = Window.Make(program))
             {
                 // Demo's own layout; Mono scales the widths to its default font once the form loads.
                 Assert.Equal(80 * spec.Length + 700, form.ClientSize.Width);
-                form.Show();
-                Application.DoEvents();
+                Window.Show(form);
                 Assert.Equal(program.Name, form.Text);
 
                 VSlider[] sliders = Window.Sliders(form);

@@ -60,8 +60,7 @@ namespace Dravotec.Tests
                 form.WindowState = FormWindowState.Minimized;
                 viewer.Size = new Size(viewer.Width - 1, viewer.Height);
                 form.WindowState = FormWindowState.Normal;
-                form.Show();
-                Application.DoEvents();
+                Window.Show(form);
                 for (int i = 0; i < 3; i++)
                     Window.Paint(viewer);
                 Assert.Equal(1, inits);

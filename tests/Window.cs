@@ -14,13 +14,16 @@ namespace Dravotec.Tests
     /// <summary>Opens a program's window as its Main does and works it as a user would.</summary>
     static class Window
     {
-        public static Form Open(Type program)
+        public static Form Make(Type program) { return (Form)program.GetMethod("MakeDemo").Invoke(null, null); }
+
+        public static Form Show(Form form)
         {
-            Form form = (Form)program.GetMethod("MakeDemo").Invoke(null, null);
             form.Show();
             Application.DoEvents();
             return form;
         }
+
+        public static Form Open(Type program) { return Show(Make(program)); }
 
         public static VShaderViewer Viewer(Form form) { return form.Controls.OfType<VShaderViewer>().Single(); }
         public static VSlider[] Sliders(Form form) { return form.Controls.OfType<VSlider>().ToArray(); }
