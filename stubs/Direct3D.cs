@@ -70,6 +70,7 @@ namespace Microsoft.DirectX.Direct3D
         public VertexShader VertexShader { get; set; }
         public IndexBuffer Indices { get; set; }
 
+        public void Dispose() { if (Disposing != null) Disposing(this, EventArgs.Empty); }
         public void TestCooperativeLevel() { }
         public void Reset(params PresentParameters[] presentationParameters) { }
         public void Clear(ClearFlags flags, int color, float zdepth, int stencil) { }

@@ -65,6 +65,25 @@ namespace Dravotec.Tests
             }
         }
 
+        [Theory]
+        [InlineData(typeof(DimpleCylinder))]
+        [InlineData(typeof(DimpledCylinder))]
+        [InlineData(typeof(DimpleTiled))]
+        public void SpacingAndSqueezeAtZeroReachTheShaderAsNumbersItCanTakeTheReciprocalOf(Type program)
+        {
+            string shader = ((VShader)Activator.CreateInstance(program)).ShaderCode;
+            using (Form form = Window.Open(program))
+            {
+                Device device = Window.Viewer(form).d3dDevice;
+                foreach (VSlider slider in Window.Sliders(form).Where(s => s.Label == "spacing" || s.Label == "squeeze"))
+                {
+                    Window.Box(slider).Text = "0";
+                    Assert.Equal(0f, slider.RealVal);
+                    Assert.False(float.IsInfinity(1 / Window.Uniform(device, shader, slider.Label)[0]), slider.Label);
+                }
+            }
+        }
+
         private static float Number(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
 
         private static float[] Clip(float[][] rows, N.Vector3 p)

@@ -87,10 +87,19 @@ namespace Dravotec.Tests
                 Assert.Equal(4500, Window.Bar(slider).Value);
                 Assert.True(changes > 0);
 
+                // Typed a character at a time, the box keeps each step, decimal point and all.
+                string typed = "";
+                foreach (char c in (0.251f).ToString())
+                {
+                    Window.Box(slider).Text = typed += c;
+                    Assert.Equal(typed, Window.Box(slider).Text);
+                }
+                Assert.Equal(0.251f, slider.RealVal);
+
                 Window.Box(slider).Text = "abc";
-                Assert.Equal(4.5f, slider.RealVal);
+                Assert.Equal(0.251f, slider.RealVal);
                 Window.Box(slider).Text = "11";
-                Assert.Equal(4.5f, slider.RealVal);
+                Assert.Equal(0.251f, slider.RealVal);
 
                 // A scroll ends with an EndScroll event once the bar holds its new value.
                 changes = 0;

@@ -157,8 +157,10 @@ namespace Dravotec {
             // will drive the wrong parameter.
             float height = floats[0];
             float minZ = floats[1];
-            float spacing = floats[2];
-            float squeeze = floats[3];
+            // The shader takes the reciprocals of spacing and squeeze, so at their sliders' minimum
+            // of 0 they are handed the sliders' smallest step, 0.001.
+            float spacing = Math.Max(floats[2], 0.001f);
+            float squeeze = Math.Max(floats[3], 0.001f);
             // c0 holds 1, one half, pi and pi/2. The shader uses pi and pi/2 to turn the
             // fractional part of (0.5 - v) into an angle in the range [-pi/2, pi/2).
             device.SetVertexShaderConstant(0, new float[]{1.0f, 0.5f, 3.14159f, 1.5708f});

@@ -15,10 +15,12 @@ namespace Dravotec {
 		/// hold at least two entries, in the order the sliders are listed in MakeDemo.
 		/// </summary>
 		public override void SetConsts(Device device, Vector4 world_1, Vector4 world_2, Vector4 world_3, Vector4 world_4, Vector3 eyePos, float[] floats) {
-			// Range matches the "spacing" slider; the shader reads this value from c3.w.
-			float spacing = floats[0]; // between 0 and 5
-			// Range matches the "squeeze" slider; the shader reads this value from c5.z.
-			float squeeze = floats[1]; // between 0 and 15
+			// Range matches the "spacing" slider but for 0, which is handed as the slider's smallest
+			// step, since the shader takes the reciprocal; the shader reads this value from c3.w.
+			float spacing = Math.Max(floats[0], 0.001f); // between 0.001 and 5
+			// Range matches the "squeeze" slider, 0 lifted in the same way; the shader reads this
+			// value from c5.z.
+			float squeeze = Math.Max(floats[1], 0.001f); // between 0.001 and 15
 			
 			// Register indices here must match the c-numbers in the shader text; the shader's
 			// header comment shows c3.w and c5.z as 0 because they are filled from the sliders

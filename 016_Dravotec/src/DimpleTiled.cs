@@ -121,8 +121,10 @@ namespace Dravotec {
             // The floats indices follow the order of the sliders built in MakeDemo. Reordering
             // either one swaps the values the shader receives.
             float minZ = floats[0];
-            float spacing = floats[1];
-            float squeeze = floats[2];
+            // The shader takes the reciprocals of spacing and squeeze, so at their sliders' minimum
+            // of 0 they are handed the sliders' smallest step, 0.001.
+            float spacing = Math.Max(floats[1], 0.001f);
+            float squeeze = Math.Max(floats[2], 0.001f);
 
             // c0.z = 3 scales u and v into surface coordinates, and c0.w = 0.5 centers each dent
             // inside its cell.

@@ -200,11 +200,14 @@ namespace Dravotec
 
         /// <summary>
         /// Quaternion turning unit vector vFrom onto vTo, built from the halfway vector. Opposite
-        /// vectors add to zero, so the normalized half vector is not defined.
+        /// vectors add to zero and have none; on the trackball they lie on its rim, where z = 0,
+        /// so a half turn about z takes one onto the other.
         /// </summary>
         public static Quaternion QuaternionAxisToAxis(Vector3 vFrom,Vector3 vTo)
         {
-            Vector3 vHalf = Vector3.Normalize(Vector3.Add(vFrom, vTo));
+            Vector3 vSum = Vector3.Add(vFrom, vTo);
+            if (Vector3.Dot(vSum, vSum) == 0) return new Quaternion(0, 0, 1, 0);
+            Vector3 vHalf = Vector3.Normalize(vSum);
             Vector3 vCross = Vector3.Cross(vFrom, vHalf);
             return new Quaternion(vCross.X, vCross.Y, vCross.Z, Vector3.Dot(vFrom, vHalf));
         }

@@ -122,9 +122,9 @@ namespace Dravotec
         {
             try
             {
-                // Text that does not parse is ignored and the bar keeps its value. Setting RealVal
-                // rewrites the box, and that raises TextChanged again.
-                RealVal = float.Parse(VBox.Text);
+                // Text that does not parse is ignored and the bar keeps its value. The box keeps
+                // the typed text, so a number can be typed a character at a time.
+                VBar.Value = fromReal(float.Parse(VBox.Text));
             }
             catch (Exception)
             {
@@ -132,7 +132,8 @@ namespace Dravotec
         }
         private void BarScroll(object sender, ScrollEventArgs e)
         {
-            // A scroll already moved the bar, so only the box needs updating.
+            // The bar takes its new value only after this event, so it is stored here first.
+            VBar.Value = e.NewValue;
             UpdateBox();
             if (OnChange != null)
                 OnChange(sender, e);
@@ -169,9 +170,10 @@ namespace Dravotec
         private int fromReal (float rval)
 
         {
-            // The cast truncates toward zero. The scroll bar rejects values outside its range,
-            // which limits values to about ±2.1 million.
-            return (int)(rval * 1000);
+            // Through decimal, so 0.251 gives 251 and not 250; the cast truncates toward zero.
+            // The scroll bar rejects values outside its range, which limits values to about ±2.1
+            // million.
+            return (int)((decimal)rval * 1000);
         }
         public float RealMin
         {

@@ -154,6 +154,8 @@ namespace SimpDXCtrl
                 {
                     components.Dispose();
                 }
+                if (d3dDevice != null)
+                    d3dDevice.Dispose();
             }
             base.Dispose( disposing );
         }
