@@ -2,7 +2,6 @@ using System.Windows.Forms;
 using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
 using System;
-using Dravotec;
 
 namespace Dravotec
 {

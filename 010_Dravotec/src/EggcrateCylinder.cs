@@ -1,8 +1,3 @@
-using VShader = Dravotec.VShader;
-using VSlider = Dravotec.VSlider;
-using Demo = Dravotec.Demo;
-
-
 namespace Dravotec
 {
  public class EggcrateCylinder : VShader

@@ -2,9 +2,6 @@ using System;
 using System.Windows.Forms;
 using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
-using Dravotec;
-
-using device=Microsoft.DirectX.Direct3D.Device;
 
 namespace Dravotec
 {
@@ -121,7 +118,7 @@ public class Torus : VShader {
     /// Runs with the current slider values in floats, in the order the sliders are built in
     /// MakeDemo. Indices 0 to 3 must exist.
     /// </summary>
-    public override void SetConsts(device device,
+    public override void SetConsts(Device device,
                                    Vector4 world_1, Vector4 world_2,
                                    Vector4 world_3, Vector4 world_4,
                                    Vector3 eyePos, float[] floats)
