@@ -179,15 +179,14 @@ namespace Dravotec
 	}
 	
 	/// <summary>
-	/// Hides the base MakeDemo, so each shader class builds its own window with its own sliders.
+	/// Builds this shader's window with its own sliders.
 	/// </summary>
-	public static new System.Windows.Forms.Form MakeDemo()
+	public static System.Windows.Forms.Form MakeDemo()
 	{
 		string name = "EggcrateCylinder";
-		int width = 125;	// demo window size for this shader
+		int width = 125;	// grid size in (u, v) vertices
 		int height = 125;
 		
-	  	// 4) Generate the demo window
 		EggcrateCylinder shader = new EggcrateCylinder();
 		// The slider order fixes the index each value gets in the floats array read by SetConsts.
 		// Reordering these lines swaps frequency, magnitude and height.

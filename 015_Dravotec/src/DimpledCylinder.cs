@@ -202,7 +202,7 @@ namespace Dravotec {
 		/// Builds the demo form; the slider order fixes the index of each value in the floats array
 		/// passed to SetConsts.
 		/// </summary>
-		public static new Form MakeDemo() {
+		public static Form MakeDemo() {
 			// Each slider is name, minimum, maximum and start value; the start values 2.5 and 3.0
 			// lie within the ranges noted in SetConsts.
 			return new Demo("DimpledCylinder", 125, 125, new DimpledCylinder(), new VSlider[]{
