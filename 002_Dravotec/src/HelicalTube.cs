@@ -160,10 +160,10 @@ public class HelicalTube : VShader {
     }
     public static Form MakeDemo() {
         string name = "HelicalTube";
-        // tess sets the grid resolution that supplies the (u, v) texcoords. More turns need a
-        // finer grid to stay smooth.
-        int tess = 75;
-        int texSize = 200;
+        // uverts and vverts set the grid resolution that supplies the (u, v) texcoords. More turns
+        // need a finer grid to stay smooth.
+        int uverts = 75;
+        int vverts = 200;
         HelicalTube shader = new HelicalTube();
         // Each slider's values feed floats[0..3] in SetConsts in this order. A periods or zrate of
         // 0 collapses the tangent used for the normal, and the shader's rsq of a zero length then
@@ -174,7 +174,7 @@ public class HelicalTube : VShader {
             new VSlider("sweepRad", 0.0f, 3.0f, 0.7f),
             new VSlider("crossRad", 0.0f, 3.0f, 0.25f)
         };
-        return new Demo(name, tess, texSize, shader, sliders);
+        return new Demo(name, uverts, vverts, shader, sliders);
     }
     [STAThread]
     static void Main() { Application.Run(MakeDemo()); }

@@ -41,10 +41,10 @@ namespace Dravotec
 		{
 			// Slider values are passed in slider order, so the shader sees parameter i as the
 			// value of slider i.
-			float[] params_ = new float[m_sliders.Length];
+			float[] sliderValues = new float[m_sliders.Length];
 			for(int i=0;i<m_sliders.Length;i++)
-				params_[i] = m_sliders[i].RealVal;
-			m_shader.SetConsts(device, Row4(1, mat), Row4(2, mat), Row4(3, mat), Row4(4, mat),eye, params_);
+				sliderValues[i] = m_sliders[i].RealVal;
+			m_shader.SetConsts(device, Row4(1, mat), Row4(2, mat), Row4(3, mat), Row4(4, mat),eye, sliderValues);
 		}
 		/// <summary>
 		/// Returns row i of the matrix, counting from 1; any other i gives a zero vector.
@@ -76,12 +76,12 @@ namespace Dravotec
 		private void InitializeComponent()
 		{
 			this.SuspendLayout();
-            System.Drawing.Size sliderLoc = new System.Drawing.Size(80,    700);
+            System.Drawing.Size sliderSize = new System.Drawing.Size(80,    700);
 			int loc = 0;
 			foreach (VSlider s in m_sliders)
 			{
 				s.Location = new Point(loc, 0);
-				s.Size     = sliderLoc;
+				s.Size     = sliderSize;
                 s.Anchor = 
                     System.Windows.Forms.AnchorStyles.Top 
                     | System.Windows.Forms.AnchorStyles.Bottom 
