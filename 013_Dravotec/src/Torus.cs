@@ -187,10 +187,8 @@ public class Torus : VShader {
                            new VSlider("crossRad", 0F, 3F, 0.5F),
                            new VSlider("sweepFrac", 0F, 1F, 1F),
                            new VSlider("crossFrac", 0F, 1F, 1F)};
-        Form main_form=new
+        return new
             Demo(name, rows, columns, vshader, sliders);
-        
-        return main_form;
     }
 
     /// <summary>

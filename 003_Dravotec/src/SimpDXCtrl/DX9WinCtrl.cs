@@ -43,7 +43,7 @@ namespace SimpDXCtrl
         {
             // The back buffer takes the format of the first adapter's current display mode, as a
             // windowed device needs.
-            d3ddm = Manager.Adapters[(int)0].CurrentDisplayMode;
+            d3ddm = Manager.Adapters[0].CurrentDisplayMode;
             d3dpp.Windowed               = true;
             d3dpp.SwapEffect             = SwapEffect.Discard;
             d3dpp.BackBufferFormat       = d3ddm.Format;
